@@ -289,8 +289,8 @@ namespace Welririx.UI.Web
 
         internal static AppletHost Start(HttpContext context)
         {
-            context.Session[SessionKey] = new AppletHost();
-            var host = Current(context);
+            var host = new AppletHost();
+            context.Session[SessionKey] = host;
             var applet = (VisualApplet)ServerApplication.NewComponent(WebConfigurationManager.AppSettings["StartApplet"]);
             host.Show(host.Open(applet));
             return host;

@@ -113,7 +113,7 @@ namespace Welririx.Core.Business
             return Mapping.Run(this, () =>
             {
                 string columns = string.Join(", ", Columns.Select(p => p.Name));
-                string sql = "INSERT INTO " + GetType().Name + " (" + columns + ") VALUES (" + Parameters(0) + "); SELECT last_insert_rowid()";
+                string sql = "INSERT INTO " + GetType().Name + " (" + columns + ") VALUES (" + string.Join(", ", Columns.Select((p, i) => "@p" + i)) + "); SELECT last_insert_rowid()";
                 Database.Execute(sql, Columns.Select(p => p.GetValue(this)).ToList(), r => KeyProperty.SetValue(this, Convert.ToInt32(r[0])));
                 return Result.Success;
             });
@@ -166,11 +166,6 @@ namespace Welririx.Core.Business
         private Result LoadWhere(string where, List<object> values)
         {
             return Mapping.Run(this, () => new Result { IsNoDataFound = Database.Execute("SELECT * FROM " + GetType().Name + " WHERE " + where + " LIMIT 1", values, Fill) == 0 });
-        }
-
-        private string Parameters(int first)
-        {
-            return string.Join(", ", Columns.Select((p, i) => "@p" + (first + i)));
         }
     }
 

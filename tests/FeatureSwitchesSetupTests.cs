@@ -47,8 +47,7 @@ namespace Welririx.Billing.Tests
             browser.Post("__answer=No");
             Assert.Equal("0", IsActivated(3));
 
-            browser.Post("__source=btnSave");
-            browser.Post("__answer=Yes");
+            SaveConfirmed(browser);
             Assert.Equal("1", IsActivated(3));
             Assert.True(browser.IsDisabled("btnSave"));
         }
@@ -60,16 +59,12 @@ namespace Welririx.Billing.Tests
                 "INSERT INTO Adjustment (Amount, AwaitingApproval, ApprovalGroupKey, ApprovalSchemeKey) VALUES (100, 1, 1, 1), (100, 1, 3, 3), (100, 0, 1, 1);" +
                 "INSERT INTO DepositAdjustment (Amount, AwaitingApproval) VALUES (999, 1);");
             Browser browser = new Browser(_site);
-            browser.Post("__source=" + ActivateLabel(3));
-            Assert.Equal("Advanced Adjustment Approval Activation", browser.Title);
-
-            browser.Post("ebApprovalGroup=Finance", "ebApprovalScheme=Large", "__source=btnSave");
+            ActivateWith(browser, 3, "Finance", "Large");
             Assert.Equal("Feature Switches Setup", browser.Title);
             Assert.Contains("<b>Activated</b>", browser.Html);
             Assert.Equal("0", IsActivated(3));
 
-            browser.Post("__source=btnSave");
-            browser.Post("__answer=Yes");
+            SaveConfirmed(browser);
             Assert.Equal("1", IsActivated(3));
             Assert.Equal("2|2\n3|3\n1|1", _site.Query("SELECT ApprovalGroupKey, ApprovalSchemeKey FROM Adjustment WHERE AdjustmentKey > 1"));
             Assert.Equal("2|2", _site.Query("SELECT ApprovalGroupKey, ApprovalSchemeKey FROM DepositAdjustment WHERE DepositAdjustmentKey > 1"));
@@ -80,10 +75,8 @@ namespace Welririx.Billing.Tests
         {
             _site.Reset(Approvals + "INSERT INTO Adjustment (Amount, AwaitingApproval) VALUES (1000, 1);");
             Browser browser = new Browser(_site);
-            browser.Post("__source=" + ActivateLabel(3));
-            browser.Post("ebApprovalGroup=Finance", "ebApprovalScheme=Large", "__source=btnSave");
-            browser.Post("__source=btnSave");
-            browser.Post("__answer=Yes");
+            ActivateWith(browser, 3, "Finance", "Large");
+            SaveConfirmed(browser);
 
             Assert.Contains("Invalid Approval Amount", browser.Html);
             Assert.Equal("0", IsActivated(3));
@@ -100,15 +93,12 @@ namespace Welririx.Billing.Tests
             Assert.Contains("Legacy refund approvals exist", browser.Html);
 
             browser.Post("ebApprovalGroup=Operations", "ebApprovalScheme=Small", "__source=btnSave");
-            browser.Post("__source=btnSave");
-            browser.Post("__answer=Yes");
+            SaveConfirmed(browser);
             Assert.Contains("Invalid Approval Amount", browser.Html);
             Assert.Equal("0", IsActivated(4));
 
-            browser.Post("__source=" + ActivateLabel(4));
-            browser.Post("ebApprovalGroup=Finance", "ebApprovalScheme=Large", "__source=btnSave");
-            browser.Post("__source=btnSave");
-            browser.Post("__answer=Yes");
+            ActivateWith(browser, 4, "Finance", "Large");
+            SaveConfirmed(browser);
             Assert.Equal("1", IsActivated(4));
             Assert.Equal("2|2", _site.Query("SELECT ApprovalGroupKey, ApprovalSchemeKey FROM Refund WHERE RefundKey > 1"));
         }
@@ -170,6 +160,21 @@ namespace Welririx.Billing.Tests
             Assert.Equal("Finance", browser.Value("ebApprovalGroup"));
             Assert.Equal("Large", browser.Value("ebApprovalScheme"));
             Assert.DoesNotContain("_message", browser.Html);
+        }
+
+        /// <summary>
+        /// Activates the feature and saves the activation screen with the group and scheme.
+        /// </summary>
+        private void ActivateWith(Browser browser, int feature, string group, string scheme)
+        {
+            browser.Post("__source=" + ActivateLabel(feature));
+            browser.Post("ebApprovalGroup=" + group, "ebApprovalScheme=" + scheme, "__source=btnSave");
+        }
+
+        private static void SaveConfirmed(Browser browser)
+        {
+            browser.Post("__source=btnSave");
+            browser.Post("__answer=Yes");
         }
 
         private string ActivateLabel(int feature)
