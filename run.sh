@@ -49,5 +49,5 @@ rm -f "$RUN_DIR/fastcgi.sock"
 nohup fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=unix:"$RUN_DIR/fastcgi.sock" > "$RUN_DIR/fastcgi.log" 2>&1 &
 echo $! > "$RUN_DIR/fastcgi.pid"
 for _ in $(seq 150); do [ -S "$RUN_DIR/fastcgi.sock" ] && break; sleep 0.2; done
-nginx -p "$RUN_DIR" -c "$RUN_DIR/nginx.conf" 2> >(grep -v '"user" directive' >&2)
+nginx -p "$RUN_DIR" -c "$RUN_DIR/nginx.conf"
 echo "Feature Switches Setup: http://127.0.0.1:$PORT/"

@@ -52,6 +52,7 @@ namespace Welririx.Billing.Tests
         public void Dispose()
         {
             Run("bash", "run.sh stop", null);
+            Directory.Delete(_dir, true);
         }
 
         private string Run(string program, string arguments, string input)
