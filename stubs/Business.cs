@@ -77,8 +77,7 @@ namespace Welririx.Core.Business
 {
     public enum OrderByDirection
     {
-        Ascending,
-        Descending
+        Ascending
     }
 
     /// <summary>
@@ -208,8 +207,6 @@ namespace Welririx.Core.Business
         {
             PropertyInfo info = typeof(T).GetProperty(property);
             var ordered = Items.OrderBy(i => info.GetValue(i)).ToList();
-            if (direction == OrderByDirection.Descending)
-                ordered.Reverse();
             Items.Clear();
             Items.AddRange(ordered);
         }
