@@ -73,8 +73,8 @@ namespace Welririx.Billing
         }
 
         /// <summary>
-        /// The refund group and scheme keys are not cleared here. They are cleared only at the end
-        /// of a confirmed save.
+        /// Clears the pending flag, the session markers and the migration keys of both popups, so
+        /// that no key of an unsaved activation is used later.
         /// </summary>
         protected override void CleanUpStateSettings()
         {
@@ -83,6 +83,8 @@ namespace Welririx.Billing
             ClearStateValue(_featureSwitchesActivated);
             ClearStateValue(STATE_ADJUSTMENT_APPROVAL_GROUP);
             ClearStateValue(STATE_ADJUSTMENT_APPROVAL_SCHEME);
+            ClearStateValue(STATE_REFUND_APPROVAL_GROUP);
+            ClearStateValue(STATE_REFUND_APPROVAL_SCHEME);
             ClearStateValue(STATE_ADVANCED_ADJUSTMENT_APPROVAL);
             ClearStateValue(STATE_ADVANCED_REFUND_APPROVAL);
         }
