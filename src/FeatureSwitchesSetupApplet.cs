@@ -655,10 +655,9 @@ namespace Welririx.Billing
                                     // Default the settings to false ...
                                     aFeatureSwitches.IsActivated = false;
                                     rsl += aFeatureSwitches.Add();
-                                    // A failed Add is not passed on. Because the add to the
-                                    // collection checks only the overall result, the unsaved
-                                    // record is still listed.
-                                    if (rsl.IsSuccess)
+                                    // A failed Add is passed on, so the unsaved record is
+                                    // not added to the collection below.
+                                    if (!rsl.IsSuccess)
                                         result += rsl;
                                 }
 
