@@ -327,7 +327,7 @@ namespace Welririx.Billing
 
         /// <summary>
         /// Loads the group and the scheme from the keys stored in state under the given names. A
-        /// failure to load either one adds a Severe result with code 2.
+        /// failure to load either one adds a Severe FAILOperation result.
         /// </summary>
         private Result GetMigrationApprovalGroupAndScheme(ref IApprovalGroup approvalGroup, ref IApprovalScheme approvalScheme, string groupStateKey, string schemeStateKey)
         {
@@ -341,12 +341,12 @@ namespace Welririx.Billing
                 result += approvalScheme.Load();
                 if (!result.IsSuccess)
                 {
-                    result += new Result(this, 2L, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadSchemeInGetMigrationApprovalGroupAndScheme", new string[0]));
+                    result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadSchemeInGetMigrationApprovalGroupAndScheme", new string[0]));
                 }
             }
             else
             {
-                result += new Result(this, 2L, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadGroupInGetMigrationApprovalGroupAndScheme", new string[0]));
+                result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadGroupInGetMigrationApprovalGroupAndScheme", new string[0]));
             }
 
             return result;
@@ -528,7 +528,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, 6L, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedAdjustmentPopupClosed", new string[0]));
+                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedAdjustmentPopupClosed", new string[0]));
                 }
             }
             return result;
@@ -565,7 +565,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, 6L, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedRefundPopupClosed", new string[0]));
+                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedRefundPopupClosed", new string[0]));
                 }
             }
             return result;
@@ -672,7 +672,7 @@ namespace Welririx.Billing
             }
             else
             {
-                result += new Result(this, 6L, ResultSeverity.Severe, "Feature Switches collection is Null in LoadFeatures().");
+                result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, "Feature Switches collection is Null in LoadFeatures().");
             }
 
             return result;
