@@ -191,7 +191,7 @@ namespace Welririx.Billing
                                                     result += featureSwitches.Update();
                                                     // The warning is added to the result twice here:
                                                     // once by Add and again by the += operator.
-                                                    result += result.Add(new Result(ResultCodesApplet.LegacyRecordsExist, ResultSeverity.Warning, base.LoadLocalString("LegacyAdjustmentApprovalRecordsExist", new string[0])));
+                                                    result += result.Add(new Result(ResultCodesApplet.LegacyRecordsExist, ResultSeverity.Warning, LoadLocalString("LegacyAdjustmentApprovalRecordsExist")));
                                                     continue;
                                                 }
                                             }
@@ -207,7 +207,7 @@ namespace Welririx.Billing
                                             {
                                                 featureSwitches.IsActivated = false;
                                                 result += featureSwitches.Update();
-                                                result += OpenMessageBox(base.LoadLocalString("InvalidAdjustmentApprovalAmountDuringMigration", Environment.NewLine), MessageBoxType.OK, base.LoadLocalString("InvalidAdjustmentApprovalAmountDuringMigrationTitle"));
+                                                result += OpenMessageBox(LoadLocalString("InvalidAdjustmentApprovalAmountDuringMigration", Environment.NewLine), MessageBoxType.OK, LoadLocalString("InvalidAdjustmentApprovalAmountDuringMigrationTitle"));
                                                 continue;
                                             }
                                         }
@@ -234,7 +234,7 @@ namespace Welririx.Billing
                                             {
                                                 featureSwitches.IsActivated = false;
                                                 result += featureSwitches.Update();
-                                                result += result.Add(new Result(ResultCodesApplet.LegacyRecordsExist, ResultSeverity.Warning, base.LoadLocalString("LegacyRefundApprovalRecordsExist", new string[0])));
+                                                result += result.Add(new Result(ResultCodesApplet.LegacyRecordsExist, ResultSeverity.Warning, LoadLocalString("LegacyRefundApprovalRecordsExist")));
                                                 continue;
                                             }
                                         }
@@ -247,7 +247,7 @@ namespace Welririx.Billing
                                         {
                                             featureSwitches.IsActivated = false;
                                             result += featureSwitches.Update();
-                                            result += OpenMessageBox(base.LoadLocalString("InvalidRefundApprovalAmountDuringMigration", Environment.NewLine), MessageBoxType.OK, base.LoadLocalString("InvalidRefundApprovalAmountDuringMigrationTitle"));
+                                            result += OpenMessageBox(LoadLocalString("InvalidRefundApprovalAmountDuringMigration", Environment.NewLine), MessageBoxType.OK, LoadLocalString("InvalidRefundApprovalAmountDuringMigrationTitle"));
                                             continue;
                                         }
                                     }
@@ -341,12 +341,12 @@ namespace Welririx.Billing
                 result += approvalScheme.Load();
                 if (!result.IsSuccess)
                 {
-                    result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadSchemeInGetMigrationApprovalGroupAndScheme", new string[0]));
+                    result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, LoadLocalString("UnableToLoadSchemeInGetMigrationApprovalGroupAndScheme"));
                 }
             }
             else
             {
-                result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, base.LoadLocalString("UnableToLoadGroupInGetMigrationApprovalGroupAndScheme", new string[0]));
+                result += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Severe, LoadLocalString("UnableToLoadGroupInGetMigrationApprovalGroupAndScheme"));
             }
 
             return result;
@@ -528,7 +528,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedAdjustmentPopupClosed", new string[0]));
+                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, LoadLocalString("NullFeatureSwitchCollectionAdvancedAdjustmentPopupClosed"));
                 }
             }
             return result;
@@ -565,7 +565,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, base.LoadLocalString("NullFeatureSwitchCollectionAdvancedRefundPopupClosed", new string[0]));
+                    result += new Result(this, ResultCodesApplet.NOComponent, ResultSeverity.Severe, LoadLocalString("NullFeatureSwitchCollectionAdvancedRefundPopupClosed"));
                 }
             }
             return result;
