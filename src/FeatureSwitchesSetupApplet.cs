@@ -625,8 +625,7 @@ namespace Welririx.Billing
 
                         IFeatureSwitches aFeatureSwitches = ServerApplication.NewComponent("Welririx.Billing.FeatureSwitches", CurrentUser.UserInfo) as IFeatureSwitches;
 
-                        rsl += aFeatureSwitches.LoadBySwitchType((BillingFeatureSwitches)
-                            Enum.Parse(typeof(BillingFeatureSwitches), Converter.CastToString(eBillingFeatureSwitches)));
+                        rsl += aFeatureSwitches.LoadBySwitchType(eBillingFeatureSwitches);
 
                         if (eBillingFeatureSwitches.Equals(BillingFeatureSwitches.QuickPay))
                         {
@@ -650,8 +649,7 @@ namespace Welririx.Billing
                                 // The record was not found so create a new one
                                 if (rsl.IsSuccess && rsl.IsNoDataFound)
                                 {
-                                    aFeatureSwitches.Feature = (BillingFeatureSwitches)
-                                        Enum.Parse(typeof(BillingFeatureSwitches), Converter.CastToString(eBillingFeatureSwitches));
+                                    aFeatureSwitches.Feature = eBillingFeatureSwitches;
                                     // Default the settings to false ...
                                     aFeatureSwitches.IsActivated = false;
                                     rsl += aFeatureSwitches.Add();
