@@ -171,7 +171,7 @@ namespace Welririx.Billing
                                 // off, the continue below skips its Update entirely.
                                 if (featureSwitches.IsActivated && isAdvancedAfterFirstConfirm.ToUpper().Equals("ACTIVATED"))
                                 {
-                                    bool isSuccessfullyMigratedLegacyAdjustmentApprovals = true;
+                                    bool legacyAdjustmentApprovalsRemain = true;
                                     if (result.IsSuccess)
                                     {
                                         result += MigrateLegacyAdjustmentApprovals();
@@ -181,11 +181,11 @@ namespace Welririx.Billing
                                             // still found after migration. That counts as an
                                             // incomplete migration, so the switch is reverted to
                                             // off.
-                                            result += LegacyAdjustmentApprovalsExist(out isSuccessfullyMigratedLegacyAdjustmentApprovals);
+                                            result += LegacyAdjustmentApprovalsExist(out legacyAdjustmentApprovalsRemain);
 
                                             if (result.IsSuccess)
                                             {
-                                                if (isSuccessfullyMigratedLegacyAdjustmentApprovals)
+                                                if (legacyAdjustmentApprovalsRemain)
                                                 {
                                                     featureSwitches.IsActivated = false;
                                                     result += featureSwitches.Update();
@@ -224,13 +224,13 @@ namespace Welririx.Billing
 
                                     if (result.IsSuccess)
                                     {
-                                        bool isSuccessfullyMigratedLegacyRefundApprovals = true;
+                                        bool legacyRefundApprovalsRemain = true;
 
-                                        result += LegacyRefundApprovalsExist(out isSuccessfullyMigratedLegacyRefundApprovals);
+                                        result += LegacyRefundApprovalsExist(out legacyRefundApprovalsRemain);
 
                                         if (result.IsSuccess)
                                         {
-                                            if (isSuccessfullyMigratedLegacyRefundApprovals)
+                                            if (legacyRefundApprovalsRemain)
                                             {
                                                 featureSwitches.IsActivated = false;
                                                 result += featureSwitches.Update();
