@@ -1,5 +1,5 @@
 <%@ Page Language="C#" Inherits="Welririx.Billing.AdvancedApprovalActivation" %>
-<w:NavigationBar ID="nbBankruptcySetupManager" runat="server">
+<w:NavigationBar ID="nbAdvancedApprovalActivation" runat="server">
     <w:Button ID="btnSave" runat="server" Text="Save" Handler="OnSaveAdvancedApprovalActivation" />
     <w:Button ID="btnClose" runat="server" Text="Close" Handler="OnClickClose" />
 </w:NavigationBar>

@@ -12,7 +12,7 @@ namespace Welririx.Billing
     /// </summary>
     public class AdvancedApprovalActivation : Welririx.UI.Web.Controls.Page
     {
-        protected Welririx.UI.Web.Controls.NavigationBar nbBankruptcySetupManager;
+        protected Welririx.UI.Web.Controls.NavigationBar nbAdvancedApprovalActivation;
 
         private void Page_Load(object sender, EventArgs e)
         {

@@ -1,5 +1,5 @@
 <%@ Page Language="C#" Inherits="Welririx.Billing.FeatureSwitchesSetupPage" %>
-<w:NavigationBar ID="nbBankruptcySetupManager" runat="server">
+<w:NavigationBar ID="nbFeatureSwitchesSetup" runat="server">
     <w:Button ID="btnSave" runat="server" Text="Save" Handler="OnSaveFeatureSwitchesSetup" />
     <w:Button ID="btnClose" runat="server" Text="Close" Handler="OnClickClose" />
 </w:NavigationBar>

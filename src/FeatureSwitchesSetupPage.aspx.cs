@@ -10,7 +10,7 @@ namespace Welririx.Billing
     /// </summary>
     public class FeatureSwitchesSetupPage : Page
     {
-        protected NavigationBar nbBankruptcySetupManager;
+        protected NavigationBar nbFeatureSwitchesSetup;
 
         private void Page_Load(object sender, EventArgs e)
         {
