@@ -145,7 +145,7 @@ namespace Welririx.Billing
         /// <summary>
         /// Saves the toggled switches once the user confirms. An advanced approval switch that was
         /// newly activated migrates its legacy approvals first. If legacy approvals remain
-        /// afterwards, or the migration fails with code 649723526176393, that switch is stored as
+        /// afterwards, or the migration fails with InvalidApprovalAmount, that switch is stored as
         /// deactivated and the user is told why.
         /// </summary>
         public Result OnClickConfirmSave(params object[] args)
@@ -203,7 +203,7 @@ namespace Welririx.Billing
                                             // For this result code the switch is saved as off and
                                             // the reason is shown. The code is turned back into a
                                             // success after the loop.
-                                            if (result.Code == 649723526176393L) // Failed due to Approval Amounts being equal or smaller than existing Approval Amounts
+                                            if (result.Code == LegacyApprovalCollection<ApprovalItem>.InvalidApprovalAmount) // Failed due to Approval Amounts being equal or smaller than existing Approval Amounts
                                             {
                                                 featureSwitches.IsActivated = false;
                                                 result += featureSwitches.Update();
@@ -243,7 +243,7 @@ namespace Welririx.Billing
                                     }
                                     else
                                     {
-                                        if (result.Code == 649723526176393L) // Failed due to Approval Amounts being equal or smaller than existing Approval Amounts
+                                        if (result.Code == LegacyApprovalCollection<ApprovalItem>.InvalidApprovalAmount) // Failed due to Approval Amounts being equal or smaller than existing Approval Amounts
                                         {
                                             featureSwitches.IsActivated = false;
                                             result += featureSwitches.Update();
@@ -271,7 +271,7 @@ namespace Welririx.Billing
                 {
                     SaveStateValue(_featureSwitchesActivated, false);
                 }
-                else if (result.Code == 649723526176393L)
+                else if (result.Code == LegacyApprovalCollection<ApprovalItem>.InvalidApprovalAmount)
                 {
                     result = Result.Success;
                     result += SetViewPage(PageUrl);
